@@ -1,0 +1,9 @@
+using GarvoNia.Common.BaseUI;
+
+namespace GarvoNia.Components
+{
+    /// <summary>
+    /// Callback type that accepts any control derived from PaperItemBase.
+    /// </summary>
+    public delegate void SetWallPaperFunc(PaperItemBase item);
+}
