@@ -83,13 +83,12 @@ namespace GarvoNia
                 myPath.Figures.Add(aFigure);
 
                 // This degenerate closed line from the origin to the far corner is assumed to keep
-                // the geometry bounds at the full control size. Note that it uses (actH, actW),
-                // with height as X.
+                // the geometry bounds at the full control size.
                 myPath.Figures.Add(new PathFigure
                 {
                     StartPoint = new Point(0, 0),
                     Segments = { 
-                             new LineSegment{ Point=new Point(actH,actW) }
+                             new LineSegment{ Point=new Point(actW,actH) }
                          },
                     IsClosed = true
                 });

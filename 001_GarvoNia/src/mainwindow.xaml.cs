@@ -1,4 +1,4 @@
-using Hardcodet.Wpf.TaskbarNotification;
+using H.NotifyIcon;
 using GarvoNia.Common;
 using GarvoNia.Dialogs;
 using Microsoft.Win32;
@@ -34,6 +34,9 @@ namespace GarvoNia
         public WallPaperMainWindow()
         {
             InitializeComponent();
+            // The tray icon is the only way into a hidden start, so it is created now rather than
+            // when the window loads. Efficiency mode stays off so the wallpaper is not slowed.
+            tx3NotifyIcon.ForceCreate(false);
             Init();
             ShowMainWindow();
             RequestNetData();
@@ -67,6 +70,7 @@ namespace GarvoNia
                 Application.Current.Shutdown();
                 return;
             }
+            InitFileSystemWatcher();
             LogWriter.LogWrite(string.Format("default is published! you set {0}", MHCommon.GetIsPublished() ? "Published" : "Inner"));
             bool isHistroy = File.Exists(MHCommon.WallPaperTempPath + "history.cache");
             WallPaperLog.LogStartTime();
@@ -198,7 +202,7 @@ namespace GarvoNia
             if (e.Reason == SessionSwitchReason.SessionLock)
             {
                 LogWriter.LogWrite("SessionLock");
-                GarvoNia.Interfaces.WallpaperRenderInterface.Instance().SetPause(false);
+                GarvoNia.Interfaces.WallpaperRenderInterface.Instance().SetPause(true);
             }
             else if (e.Reason == SessionSwitchReason.SessionUnlock)
             {
@@ -302,6 +306,31 @@ namespace GarvoNia
                     prv_item = GarvoNia.Common.RecommendMgr.Instance().GetLast();
                 RenderMgr.Instance().Render(prv_item, false);
             }
+        }
+
+        private void on_click_muSuggestion(object sender, RoutedEventArgs e)
+        {
+            SuggestionDialog.Instance().ShowMainWindow();
+        }
+
+        private void on_click_muUpdateInfo(object sender, RoutedEventArgs e)
+        {
+            UpdateInfoDialog.Instance().Show();
+        }
+
+        private void on_click_muProtocol(object sender, RoutedEventArgs e)
+        {
+            PolicyDialog.Instance().ShowProtocol();
+        }
+
+        private void on_click_muPrivacy(object sender, RoutedEventArgs e)
+        {
+            PolicyDialog.Instance().ShowPrivacy();
+        }
+
+        private void on_click_muChildrenProtect(object sender, RoutedEventArgs e)
+        {
+            PolicyDialog.Instance().ShowChildrenProtect();
         }
 
         private void Setting_btn_Click(object sender, RoutedEventArgs e)

@@ -48,7 +48,7 @@ namespace GarvoNia.Components
             }
 
             //从temp资源中获取已下载的图片
-            string thumbnailPathLocal = TelbeRix.WallPaperTempPath + "icon\\";
+            string thumbnailPathLocal = MHCommon.WallPaperTempPath + "icon\\";
             if (!Directory.Exists(thumbnailPathLocal))
             {
                 Directory.CreateDirectory(thumbnailPathLocal);
@@ -122,8 +122,8 @@ namespace GarvoNia.Components
 
             // For a URL ending in "abc" with a zip MIME type, the download goes to temp\abc.zip
             // and is extracted to temp\abc.
-            m_absPathLocal = TelbeRix.WallPaperTempPath + filename + fileExt;
-            string outputDir = TelbeRix.WallPaperTempPath + filename;
+            m_absPathLocal = MHCommon.WallPaperTempPath + filename + fileExt;
+            string outputDir = MHCommon.WallPaperTempPath + filename;
 
 
             // The item counts as downloaded if either the extracted folder or the unextracted zip

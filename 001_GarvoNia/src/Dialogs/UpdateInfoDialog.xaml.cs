@@ -60,7 +60,7 @@ namespace GarvoNia.Dialogs
                 string postdata = "{}";
                 LogWriter.LogWrite("request updateinfo data~ ");
                 // Posts an empty JSON object and expects a list of update entries.
-                List<UpdateInfoProperty> updateInfoPropertyList = JsonConvert.DeserializeObject<List<UpdateInfoProperty>>(HttpPostHelper.Post(TelbeRix.GetUpdateInfoUrl(), postdata));
+                List<UpdateInfoProperty> updateInfoPropertyList = JsonConvert.DeserializeObject<List<UpdateInfoProperty>>(HttpPostHelper.Post(MHCommon.GetUpdateInfoUrl(), postdata));
                 // If the response is null or the request throws, the fallback text is shown. An
                 // empty list leaves the box blank.
                 if (updateInfoPropertyList == null)
