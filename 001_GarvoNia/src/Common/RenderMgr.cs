@@ -48,8 +48,15 @@ namespace GarvoNia.Common
             return m_item == null ? "" : m_item.id;
         }
 
+        /// <summary>
+        /// Starts the renderer; once it has started, it shows the wallpaper in use.
+        /// </summary>
         public void StartRender()
         {
+            if (WallpaperRenderInterface.Instance().IsRunning())
+            {
+                return;
+            }
             WallpaperRenderInterface.Instance().Start();
             if (m_item != null)
             {
