@@ -30,7 +30,7 @@ EXPORT void CALL wallpaper_destroy(void *instance)
 	free(instance);
 }
 
-/* path is the UTF-8 path of the video or folder to show; 0 for a live handle. */
+/* path: the UTF-8 bytes of the video or folder to show, with no NUL at the end, so it is not read; 0 for a live handle. */
 EXPORT int CALL wallpaper_set_resource(void *instance, const char *path)
 {
 	if (instance == NULL || path == NULL)
