@@ -126,6 +126,37 @@ namespace GarvoNia.Common
         }
 
         /// <summary>
+        /// The index of key's line in [section], -1 when missing; sectionEnd is the line after the
+        /// section, -1 when the section is missing. Lines before any header form the section "".
+        /// </summary>
+        private static int FindIniKey(List<string> lines, string section, string key, out int sectionEnd)
+        {
+            string current = "";
+            sectionEnd = -1;
+            for (int i = 0; i < lines.Count; ++i)
+            {
+                string line = lines[i].Trim();
+                if (line.StartsWith("[") && line.EndsWith("]"))
+                {
+                    current = line.Substring(1, line.Length - 2).Trim();
+                }
+                else
+                {
+                    int eq = line.IndexOf('=');
+                    if (current == section && eq > 0 && line.Substring(0, eq).Trim() == key)
+                    {
+                        return i;
+                    }
+                }
+                if (current == section)
+                {
+                    sectionEnd = i + 1;
+                }
+            }
+            return -1;
+        }
+
+        /// <summary>
         /// Reads key of [section] from file in the data folder, def when the file, section or key is missing.
         /// </summary>
         public string ReadIniString(string section, string key, string def, string file)
@@ -135,22 +166,10 @@ namespace GarvoNia.Common
             {
                 return def;
             }
-            string current = "";
-            foreach (string raw in File.ReadAllLines(path))
-            {
-                string line = raw.Trim();
-                if (line.StartsWith("[") && line.EndsWith("]"))
-                {
-                    current = line.Substring(1, line.Length - 2).Trim();
-                    continue;
-                }
-                int eq = line.IndexOf('=');
-                if (current == section && eq > 0 && line.Substring(0, eq).Trim() == key)
-                {
-                    return line.Substring(eq + 1).Trim();
-                }
-            }
-            return def;
+            List<string> lines = new List<string>(File.ReadAllLines(path));
+            int sectionEnd;
+            int index = FindIniKey(lines, section, key, out sectionEnd);
+            return index < 0 ? def : lines[index].Substring(lines[index].IndexOf('=') + 1).Trim();
         }
 
         /// <summary>
@@ -160,39 +179,21 @@ namespace GarvoNia.Common
         {
             string path = MHCommon.InitWallPaperTempPath + file;
             List<string> lines = File.Exists(path) ? new List<string>(File.ReadAllLines(path)) : new List<string>();
-            string current = "";
-            int sectionEnd = -1;
-            for (int i = 0; i < lines.Count; ++i)
+            int sectionEnd;
+            int index = FindIniKey(lines, section, key, out sectionEnd);
+            if (index >= 0)
             {
-                string line = lines[i].Trim();
-                if (line.StartsWith("[") && line.EndsWith("]"))
-                {
-                    current = line.Substring(1, line.Length - 2).Trim();
-                    continue;
-                }
-                if (current != section)
-                {
-                    continue;
-                }
-                sectionEnd = i + 1;
-                int eq = line.IndexOf('=');
-                if (eq > 0 && line.Substring(0, eq).Trim() == key)
-                {
-                    lines[i] = key + "=" + value;
-                    File.WriteAllLines(path, lines);
-                    return;
-                }
+                lines[index] = key + "=" + value;
             }
-            if (sectionEnd < 0)
+            else
             {
-                sectionEnd = lines.FindIndex(l => l.Trim() == "[" + section + "]") + 1;
+                if (sectionEnd < 0)
+                {
+                    lines.Add("[" + section + "]");
+                    sectionEnd = lines.Count;
+                }
+                lines.Insert(sectionEnd, key + "=" + value);
             }
-            if (sectionEnd <= 0)
-            {
-                lines.Add("[" + section + "]");
-                sectionEnd = lines.Count;
-            }
-            lines.Insert(sectionEnd, key + "=" + value);
             Directory.CreateDirectory(MHCommon.InitWallPaperTempPath);
             File.WriteAllLines(path, lines);
         }
