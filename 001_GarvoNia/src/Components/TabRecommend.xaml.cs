@@ -284,7 +284,7 @@ namespace GarvoNia.Components
                         }
                     }
                 }
-                else if (day != last_day && Config.Instance().GetBoolValue("autoturn") )
+                else if (day != last_day && Config.Instance().GetBoolValue("autoturn") && this.mWallpapers.Count > 0)
                 {
                     // Steps one slot forward within the shown slots, wrapping around. With no
                     // recent match, target -1 becomes 0.
