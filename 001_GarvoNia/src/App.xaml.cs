@@ -107,7 +107,14 @@ namespace GarvoNia
 
                     // The runas verb asks for elevation. If the user declines, this throws and the
                     // flag stays "1", so the next normal start goes down the failure branch.
-                    Process.Start(proc);
+                    try
+                    {
+                        Process.Start(proc);
+                    }
+                    catch (System.ComponentModel.Win32Exception ex)
+                    {
+                        LogWriter.LogWrite("restart as administrator fail: " + ex.Message);
+                    }
 
                     Environment.Exit(0);
                 }

@@ -37,13 +37,18 @@ namespace GarvoNia
             // The tray icon is the only way into a hidden start, so it is created now rather than
             // when the window loads. Efficiency mode stays off so the wallpaper is not slowed.
             tx3NotifyIcon.ForceCreate(false);
-            Init();
+            // When Init shuts the app down the window stays hidden and nothing else is set up.
+            if (!Init())
+            {
+                Hide();
+                return;
+            }
             ShowMainWindow();
             RequestNetData();
             AskConfig();
         }
 
-        private void Init()
+        private bool Init()
         {
             LogWriter.LogWrite("init~");
             //当前是否检查到aero已被关闭，作出提示
@@ -56,10 +61,9 @@ namespace GarvoNia
                 ComMessageBox.Instance().Show("提醒", "梦幻动态桌面需要打开桌面Aero效果才可使用,请您启用 Window Aero主题,并重新启动梦幻动态桌面");
                 Interfaces.WallpaperRenderInterface.Instance().ExcuteWinExec("c:\\windows\\system32\\control.exe /name Microsoft.Personalization", 1);
                 Application.Current.Shutdown();
-                // Shutdown only queues the exit; the return stops the rest of Init from running,
-                // but the constructor still goes on to call ShowMainWindow, RequestNetData and
-                // AskConfig.
-                return;
+                // Shutdown only queues the exit; returning false stops the rest of Init and the
+                // constructor's ShowMainWindow, RequestNetData and AskConfig from running.
+                return false;
             }
 
             // The cache directory must exist before the history cache is read or written in
@@ -68,7 +72,7 @@ namespace GarvoNia
             {
                 LogWriter.LogWrite("create cache fail, application will exit~");
                 Application.Current.Shutdown();
-                return;
+                return false;
             }
             InitFileSystemWatcher();
             LogWriter.LogWrite(string.Format("default is published! you set {0}", MHCommon.GetIsPublished() ? "Published" : "Inner"));
@@ -89,7 +93,7 @@ namespace GarvoNia
             }
 
             MHCommon.GetCPUInfo();
-
+            return true;
         }
         public void ShowMainWindow()
         {
@@ -517,7 +521,7 @@ namespace GarvoNia
                     Config.Instance().SetBoolValue("first_open", false);
                 });
             }
-            else if (CollectMgr.Instance().CollectNumber() >= 5 && MHCommon.GetDiskFreeSpace() < 500 * 1024 * 1024 * 1024L)
+            else if (CollectMgr.Instance().CollectNumber() >= 5 && MHCommon.GetDiskFreeSpace() < 500 * 1024 * 1024L)
             {
                 ComMessageBox.Instance().Show("空间不足", "磁盘空间紧张，请注意清理过期文件哦~");
             }

@@ -5,6 +5,7 @@ using System.Windows.Media.Animation;
 using System.Windows;
 using System.Windows.Media.Effects;
 using GarvoNia.Dialogs;
+using Newtonsoft.Json;
 
 
 namespace GarvoNia.Common
@@ -46,17 +47,23 @@ namespace GarvoNia.Common
 
         /// <summary>
         /// Posts the feedback text keyed by the machine's MAC address. The success box is shown
-        /// once Post returns; its response is never read.
+        /// only when the server answers; an empty answer means the post failed.
         /// </summary>
         public static void SuggestionCommit(string text)
         {
             string prefix = "Suggestion";
             string logInfo = (DateTime.Now - lastTime).ToString();
             string postData = string.Format("\"WallPaper_User_id\":\"{0}\",", MHCommon.GetMacAddress());
-            postData += string.Format("\"{0}\":\"{1}\"", prefix, text);
-            // e.g. text "hi" yields {"WallPaper_User_id":"<mac>","Suggestion":"hi"}.
+            postData += string.Format("\"{0}\":{1}", prefix, JsonConvert.ToString(text));
+            // e.g. text "hi" yields {"WallPaper_User_id":"<mac>","Suggestion":"hi"}; quotes,
+            // backslashes and line breaks in the text are escaped.
             postData = "{" + postData + "}";
             postData = HttpPostHelper.Post(MHCommon.GetFeedbackUrl(), postData);
+            if (postData == "")
+            {
+                ComMessageBox.Instance().Show("提醒", "提交失败，请检查网络是否正常", null);
+                return;
+            }
 
             ComMessageBox.Instance().Show("提醒", "提交成功，谢谢您的反馈！", null);
         }

@@ -56,7 +56,7 @@ namespace GarvoNia.Components
 
             string thumbnailUrl = string.Empty;
             // TryGetValue sets the out value to null when the key is missing, so the default
-            // string.Empty does not survive a miss.
+            // string.Empty does not survive a miss, and the item shows no icon.
             myProperty.resource_url.TryGetValue("small", out thumbnailUrl);  // 获取small字段的值
             
 
@@ -75,14 +75,17 @@ namespace GarvoNia.Components
                 httpHelperIcn.init();
                 httpHelperIcn.DownLoadStart();
             }
-            BitmapImage bitmapImage = new BitmapImage();
-            bitmapImage.BeginInit();
-            bitmapImage.UriSource = new Uri(thumbnailUrl);
-            bitmapImage.EndInit();
+            if (thumbnailUrl != null)
+            {
+                BitmapImage bitmapImage = new BitmapImage();
+                bitmapImage.BeginInit();
+                bitmapImage.UriSource = new Uri(thumbnailUrl);
+                bitmapImage.EndInit();
 
-            System.Windows.Media.ImageBrush brush = new System.Windows.Media.ImageBrush();
-            brush.ImageSource = bitmapImage;
-            this.paper_iamge.Background = brush;
+                System.Windows.Media.ImageBrush brush = new System.Windows.Media.ImageBrush();
+                brush.ImageSource = bitmapImage;
+                this.paper_iamge.Background = brush;
+            }
 
             m_wallPaperResUrl = string.Empty;
             // The full-size resource is chosen in this order: 1080P, then other, then 2K. The null
@@ -126,9 +129,9 @@ namespace GarvoNia.Components
             string outputDir = MHCommon.WallPaperTempPath + filename;
 
 
-            // The item counts as downloaded if either the extracted folder or the unextracted zip
-            // is present.
-            if(CheckResourceExist(outputDir))
+            // The item counts as downloaded if the extracted folder, the unextracted zip or the
+            // downloaded file is present.
+            if(CheckResourceExist(outputDir) || File.Exists(m_absPathLocal))
             {
                 setDwnSetBtnHideState(BUTTON_TEXT_INDEX.SetAsDesktop);
             }
@@ -264,9 +267,10 @@ namespace GarvoNia.Components
             if (fileExt.Equals(".zip", StringComparison.OrdinalIgnoreCase))
             {
                 LogWriter.LogWrite(string.Format("extract zip file start: {0}", m_absPathLocal));
-                // Removes ".zip" from the path to get the folder name, for example temp\abc.zip
-                // becomes temp\abc. An existing folder is reused without extracting again.
-                string zipOutDir = m_absPathLocal.Replace(".zip", ""); //去掉zip文件名
+                // Removes the ".zip" at the end of the path to get the folder name, for example
+                // temp\abc.zip becomes temp\abc. An existing folder is reused without extracting
+                // again.
+                string zipOutDir = Path.ChangeExtension(m_absPathLocal, null); //去掉zip文件名
                 if (!Directory.Exists(zipOutDir))
                 {
                     SevenZipHelper.Extract(m_absPathLocal, zipOutDir);

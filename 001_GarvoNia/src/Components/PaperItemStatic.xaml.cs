@@ -51,8 +51,7 @@ namespace GarvoNia.Components
                 Directory.CreateDirectory(tmpIcnPath);
             }
             string iconPath = string.Empty;
-            // If there is no "small" key, iconPath becomes null and the Uri constructed below
-            // throws.
+            // If there is no "small" key, iconPath becomes null and the card shows no icon.
             myProperty.resource_url.TryGetValue("small", out iconPath);
             string fileName = Path.GetFileName(iconPath);
             m_absIcnPathLocal = tmpIcnPath + fileName + ".png";
@@ -68,10 +67,13 @@ namespace GarvoNia.Components
                 httpHelpIcon.init();
                 httpHelpIcon.DownLoadStart();
             }
-            BitmapImage bitmapIcon = new BitmapImage(new Uri(iconPath));
-            ImageBrush brush = new ImageBrush();
-            brush.ImageSource = bitmapIcon;
-            paper_iamge.Background = brush;
+            if (iconPath != null)
+            {
+                BitmapImage bitmapIcon = new BitmapImage(new Uri(iconPath));
+                ImageBrush brush = new ImageBrush();
+                brush.ImageSource = bitmapIcon;
+                paper_iamge.Background = brush;
+            }
 
             m_wallPaperResUrl = string.Empty;
             // The resolution is picked in the order 1080P, then other, then 2K. TryGetValue writes
@@ -116,11 +118,11 @@ namespace GarvoNia.Components
             }
             m_absPathLocal = MHCommon.WallPaperTempPath + fileNameWallpaper + mimeStr;
 
-            // Whether the resource exists is checked on the name without the MIME extension, while
-            // downloads are saved with it. A zip unpacks to a folder with no extension.
+            // A download is saved with the MIME extension, and a zip unpacks to a folder with no
+            // extension, so the resource exists if either is there.
             string local_path = MHCommon.WallPaperTempPath + fileNameWallpaper;
 
-            if (CheckResourceExist(local_path))
+            if (CheckResourceExist(local_path) || File.Exists(m_absPathLocal))
             {
                 setDwnSetBtnHideState(BUTTON_TEXT_INDEX.SetAsDesktop);
             }
@@ -249,8 +251,8 @@ namespace GarvoNia.Components
             string wp_path = m_absPathLocal;
             if (ext.Equals(".zip", StringComparison.OrdinalIgnoreCase))
             {
-                // Replace removes every ".zip" in the path, not only the one at the end.
-                string inner_path = m_absPathLocal.Replace(".zip", "");
+                // Only the ".zip" at the end is removed, so the folder is the one checked at start.
+                string inner_path = Path.ChangeExtension(m_absPathLocal, null);
                 if (!Directory.Exists(inner_path))
                 {
                     SevenZipHelper.Extract(m_absPathLocal, inner_path);

@@ -153,11 +153,12 @@ namespace GarvoNia.Components
 
         private void set_item_info(int index, WallPaperItem wp)
         {
-            // The icon may arrive asynchronously. The row index is captured, so a late callback
-            // can fill a row that is now showing another item.
+            // The icon may arrive asynchronously. The row remembers the id it shows, so a late
+            // callback leaves a row that is now showing another item alone.
+            mInsts[index].icon.Tag = wp.id;
             WallPaperItem.GotCallback bitmapcb = (string localpath) =>
             {
-                if (null != localpath && localpath != "")
+                if (null != localpath && localpath != "" && Equals(mInsts[index].icon.Tag, wp.id))
                 {
                     ImageBrush brush = new ImageBrush();
                     BitmapImage bitmapIcon = new BitmapImage(new Uri(localpath));

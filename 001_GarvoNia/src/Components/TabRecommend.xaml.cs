@@ -369,10 +369,11 @@ namespace GarvoNia.Components
                 return;
 
             // The slot is still downloading, so only the waiting image is shown and the current
-            // preview stays.
+            // preview stays until its download callback switches to the slot picked here.
             if (mCompleted[index] == false)
             {
                 media_temp.Visibility = Visibility.Visible;
+                this.curPreview = index;
                 return;
             }
 
@@ -491,10 +492,15 @@ namespace GarvoNia.Components
 
         /// <summary>
         /// Refreshes the use button, the favourite toggle and the in-use markers from the
-        /// renderer's current id. Assumes curPreview indexes a loaded wallpaper.
+        /// renderer's current id. Does nothing while curPreview indexes no loaded wallpaper, as
+        /// with an empty list.
         /// </summary>
         public void update_show()
         {
+            if (curPreview >= this.mWallpapers.Count)
+            {
+                return;
+            }
             string curRender = RenderMgr.Instance().getRender();
             this.btn_use.IsEnabled = this.mWallpapers[curPreview].id != curRender;
 
@@ -546,9 +552,12 @@ namespace GarvoNia.Components
                     target = i;
                 }
             }
-            // Moves to the next slot, and from "not found" (-1) to slot 0. An index past the
-            // loaded count is rejected by render_preview, so nothing changes.
-            target = (target + 1) % 6;
+            // Moves to the next shown slot, wrapping around, and from "not found" (-1) to slot 0.
+            if (this.mWallpapers.Count == 0)
+            {
+                return;
+            }
+            target = (target + 1) % System.Math.Min(6, this.mWallpapers.Count);
             render_preview(target);
 
         }
@@ -653,9 +662,8 @@ namespace GarvoNia.Components
 
         private void on_click_collect(object sender, RoutedEventArgs e)
         {
-            // Guards against an out-of-range curPreview, but does not check it against the loaded
-            // count.
-            if (curPreview < 6 && curPreview >= 0)
+            // Guards against a curPreview past the loaded count, as with an empty list.
+            if (curPreview < this.mWallpapers.Count && curPreview >= 0)
             {
                 CollectMgr.Instance().CollectItem(this.mWallpapers[curPreview]);
                 update_show();
@@ -665,7 +673,7 @@ namespace GarvoNia.Components
 
         private void on_click_uncollect(object sender, RoutedEventArgs e)
         {
-            if (curPreview < 6 && curPreview >= 0)
+            if (curPreview < this.mWallpapers.Count && curPreview >= 0)
             {
                 CollectMgr.Instance().RemoveItem(this.mWallpapers[curPreview].id);
                 update_show();

@@ -54,8 +54,8 @@ namespace GarvoNia.Dialogs
 
 		private void Window_KeyUp(object sender, KeyEventArgs e)
 		{
-			// Hides on Escape by matching the current key states against those of the Escape key.
-			if (e.KeyStates != KeyStates.None && e.KeyStates == Keyboard.GetKeyStates(Key.Escape))
+			// Hides when the released key is Escape.
+			if (e.Key == Key.Escape)
 			{
 				Hide();
 			}

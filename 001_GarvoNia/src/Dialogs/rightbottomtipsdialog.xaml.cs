@@ -53,12 +53,6 @@ namespace GarvoNia.Dialogs
 
 		public void hideAnimation()
 		{
-			// A new handler is attached on every call, so Completed fires one more Hide per
-			// earlier call; Hide is harmless when repeated.
-			sb_close.Completed += delegate
-			{
-				Hide();
-			};
 			m_timer.IsEnabled = false;
 			// Resets the countdown for the next show, but the label keeps its last text until the
 			// next tick.
@@ -110,6 +104,15 @@ namespace GarvoNia.Dialogs
 			close.FillBehavior = FillBehavior.HoldEnd;
 			close.AutoReverse = false;
 			sb_close.Children.Add(close);
+			// Attached once. The timer runs only while the notice is shown, so a fade that ends
+			// after the notice was shown again does not hide it.
+			sb_close.Completed += delegate
+			{
+				if (!m_timer.IsEnabled)
+				{
+					Hide();
+				}
+			};
 			Storyboard.SetTarget(close, this);
 			Storyboard.SetTargetProperty(close, new PropertyPath("Opacity"));
 		}

@@ -71,6 +71,7 @@ namespace GarvoNia.Dialogs
 				{
 					cb_autoopen.IsChecked = true;
 				}
+				registryKey.Close();
 			}
 		}
 
@@ -151,7 +152,7 @@ namespace GarvoNia.Dialogs
 					registryKey.DeleteValue(REGISTER_KEY, throwOnMissingValue: false);
 				}
 				// Config is written only after the registry change succeeds; both catch blocks
-				// force it to false instead.
+				// force it and the checkbox to false instead.
 				Config.Instance().SetBoolValue("startup", cb_autoopen.IsChecked == true);
 				registryKey.Close();
 				currentUser.Close();
@@ -160,11 +161,13 @@ namespace GarvoNia.Dialogs
 			{
 				ComMessageBox.Instance().Show("提醒", "权限不足,请确认有系统管理员权限!");
 				Config.Instance().SetBoolValue("startup", value: false);
+				cb_autoopen.IsChecked = false;
 			}
 			catch
 			{
 				ComMessageBox.Instance().Show("提醒", "开启启动服务注册异常");
 				Config.Instance().SetBoolValue("startup", value: false);
+				cb_autoopen.IsChecked = false;
 			}
 		}
 
