@@ -52,7 +52,7 @@ namespace PicViewer
         /// <param name="lpszClass">子窗体类名</param>
         /// <param name="lpszWindow">子窗体标题</param>
         /// <returns>如果函数成功，返回值为窗口句柄</returns>
-        [DllImport("user32.dll", EntryPoint = "FindWindow")]
+        [DllImport("user32.dll", EntryPoint = "FindWindowEx")]
         static extern IntPtr FindWindowEx(IntPtr hwndParent, IntPtr hwndChildAfter, string lpszClass, string lpszWindow);
 
         
