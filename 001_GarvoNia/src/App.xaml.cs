@@ -10,10 +10,7 @@ namespace GarvoNia
     using Microsoft.Win32;
     using System.Diagnostics;
     using System.Reflection;
-    using System.Security.AccessControl;
     using System.Security.Principal;
-    using System.Windows.Threading;
-    using static GarvoNia.Common.MHCommon;
     using GarvoNia.Dialogs;
 
     /// <summary>

@@ -1,11 +1,9 @@
-using H.NotifyIcon;
 using GarvoNia.Common;
 using GarvoNia.Dialogs;
 using Microsoft.Win32;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
-using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Windows;

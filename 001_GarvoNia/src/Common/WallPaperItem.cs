@@ -1,18 +1,8 @@
 using System.Collections.Generic;
 using System;
-using System.Windows.Controls;
-using System.Windows.Documents;
-using System.Windows.Ink;
-using System.Windows.Input;
-using System.Windows.Media.Animation;
-using System.Windows;
-using Newtonsoft.Json;
-using Newtonsoft.Json.Linq;
 using System.IO;
 using System.Reflection;
-using System.Timers;
 using GarvoNia.Dialogs;
-using Microsoft.Win32;
 
 namespace GarvoNia.Common
 {

@@ -1,9 +1,4 @@
 using System;
-using System.Windows.Controls;
-using System.Windows.Ink;
-using System.Windows.Media.Animation;
-using System.Windows;
-using System.Windows.Media.Effects;
 using GarvoNia.Dialogs;
 using Newtonsoft.Json;
 

@@ -1,8 +1,3 @@
-using System.Windows.Controls;
-using System.Windows.Ink;
-using System.Windows.Media.Animation;
-using System.Windows;
-
 namespace GarvoNia.Common
 {
     /// <summary>

@@ -3,7 +3,6 @@ namespace GarvoNia.Components
     using GarvoNia.Common;
     using System;
     using System.Collections.Generic;
-    using System.Windows;
 
     /// <summary>
     /// Holds every wallpaper item created through it, so callers can reach all items from one

@@ -1,6 +1,4 @@
 using System.IO;
-using System.Windows.Controls;
-using System.Windows.Input;
 using GarvoNia.Common;
 using GarvoNia.Dialogs;
 

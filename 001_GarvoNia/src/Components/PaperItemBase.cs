@@ -4,8 +4,6 @@ using Newtonsoft.Json;
 
 namespace GarvoNia.Components
 {
-    using System.Windows;
-
     /// <summary>
     /// 壁纸管理组件基类
     /// </summary>

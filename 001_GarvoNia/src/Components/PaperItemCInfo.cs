@@ -1,5 +1,3 @@
-using GarvoNia.Common.BaseUI;
-
 namespace GarvoNia.Components
 {
     /// <summary>

@@ -4,7 +4,6 @@ namespace GarvoNia.Dialogs
     using System.Windows;
     using System.Windows.Controls;
     using System.Windows.Input;
-    using System;
 
     /// <summary>
     /// SuggestionDialog.xaml 的交互逻辑

@@ -6,7 +6,6 @@ using Newtonsoft.Json;
 namespace GarvoNia.Dialogs
 {
     using System.Windows;
-    using System.Windows.Controls;
     using System.Windows.Input;
 
     /// <summary>

@@ -1,9 +1,6 @@
-using System.CodeDom.Compiler;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Input;
 using System.Windows.Markup;
-using System.Windows.Media.Animation;
 
 namespace GarvoNia.Dialogs
 {

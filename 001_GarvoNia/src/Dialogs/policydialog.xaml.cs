@@ -1,15 +1,12 @@
 using GarvoNia.Common;
 using System;
-using System.CodeDom.Compiler;
 using System.Diagnostics;
 using System.IO;
 using System.Reflection;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Documents;
 using System.Windows.Input;
 using System.Windows.Markup;
-using System.Windows.Media.Animation;
 
 namespace GarvoNia.Dialogs
 {

@@ -1,13 +1,9 @@
-using System.CodeDom.Compiler;
 using System.Diagnostics;
 using System.IO;
 using System.Security;
 using System.Windows;
-using System.Windows.Controls;
 using System.Windows.Markup;
 using System.Windows.Media;
-using System.Windows.Media.Animation;
-using System.Windows.Threading;
 using Microsoft.Win32;
 using GarvoNia.Common;
 

@@ -1,7 +1,6 @@
 using GarvoNia.Common;
 using System;
 using System.Runtime.InteropServices;
-using System.Management;
 
 namespace GarvoNia.Interfaces
 {

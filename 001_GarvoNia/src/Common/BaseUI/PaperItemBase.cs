@@ -1,8 +1,4 @@
-using System.Windows;
 using System.Windows.Controls;
-using System.Windows.Interop;
-using System.Windows.Media.Animation;
-using GarvoNia.Components;
 
 namespace GarvoNia.Common.BaseUI
 {
