@@ -1,10 +1,9 @@
 using System.Windows;
 using System.Windows.Input;
-using System.Windows.Markup;
 
 namespace GarvoNia.Dialogs
 {
-	public partial class ComMessageBox : Window, IComponentConnector
+	public partial class ComMessageBox : Window
 	{
 		/// <summary>
 		/// Receives true when btn_yes is clicked and false when btn_no is clicked, whatever text

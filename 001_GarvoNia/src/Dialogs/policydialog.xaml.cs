@@ -6,11 +6,10 @@ using System.Reflection;
 using System.Windows;
 using System.Windows.Documents;
 using System.Windows.Input;
-using System.Windows.Markup;
 
 namespace GarvoNia.Dialogs
 {
-	public partial class PolicyDialog : Window, IComponentConnector, IStyleConnector
+	public partial class PolicyDialog : Window
 	{
 		private static PolicyDialog _instance;
 

@@ -1,13 +1,12 @@
 using System;
 using System.Windows;
-using System.Windows.Markup;
 using System.Windows.Media.Animation;
 using System.Windows.Threading;
 using GarvoNia.Common;
 
 namespace GarvoNia.Dialogs
 {
-	public partial class RightBottomTipsDialog : Window, IComponentConnector
+	public partial class RightBottomTipsDialog : Window
 	{
 		private static RightBottomTipsDialog _instance;
 

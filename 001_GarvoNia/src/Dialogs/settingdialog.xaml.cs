@@ -2,14 +2,13 @@ using System.Diagnostics;
 using System.IO;
 using System.Security;
 using System.Windows;
-using System.Windows.Markup;
 using System.Windows.Media;
 using Microsoft.Win32;
 using GarvoNia.Common;
 
 namespace GarvoNia.Dialogs
 {
-	public partial class SettingDialog : Window, IComponentConnector
+	public partial class SettingDialog : Window
 	{
 		private static SettingDialog _instance;
 
