@@ -75,9 +75,9 @@ namespace GarvoNia.Dialogs
 					policy_richtextbox.ScrollToHome();
 				}
 			}
-			catch (Exception arg)
+			catch (Exception ex)
 			{
-				LogWriter.LogWrite(string.Format("load rtf file failed: zenvalor_game_agreement error code:{0}", arg));
+				LogWriter.LogWrite(string.Format("load rtf file failed: zenvalor_game_agreement error code:{0}", ex));
 			}
 			// The window is shown even if loading failed, possibly with the previous document
 			// still displayed.
@@ -96,9 +96,9 @@ namespace GarvoNia.Dialogs
 					policy_richtextbox.ScrollToHome();
 				}
 			}
-			catch (Exception arg)
+			catch (Exception ex)
 			{
-				LogWriter.LogWrite(string.Format("load rtf file failed: privacyPolicy error code:{0}", arg));
+				LogWriter.LogWrite(string.Format("load rtf file failed: privacyPolicy error code:{0}", ex));
 			}
 			Show();
 			Activate();
@@ -115,9 +115,9 @@ namespace GarvoNia.Dialogs
 					policy_richtextbox.ScrollToHome();
 				}
 			}
-			catch (Exception arg)
+			catch (Exception ex)
 			{
-				LogWriter.LogWrite(string.Format("load rtf file failed: childrenProtectPolicy error code:{0}", arg));
+				LogWriter.LogWrite(string.Format("load rtf file failed: childrenProtectPolicy error code:{0}", ex));
 			}
 			Show();
 			Activate();
@@ -125,9 +125,9 @@ namespace GarvoNia.Dialogs
 
 		private void Hyperlink_MouseEnter(object sender, MouseEventArgs e)
 		{
-			Hyperlink obj = (Hyperlink)sender;
-			obj.ForceCursor = true;
-			obj.Cursor = Cursors.Hand;
+			Hyperlink hyperlink = (Hyperlink)sender;
+			hyperlink.ForceCursor = true;
+			hyperlink.Cursor = Cursors.Hand;
 		}
 
 		private void Hyperlink_Click(object sender, MouseButtonEventArgs e)

@@ -189,10 +189,9 @@ namespace GarvoNia.Dialogs
 
 		private void rotate_loading()
 		{
-			TransformGroup obj = anim_loading.RenderTransform as TransformGroup;
 			// Works on an unfrozen copy, since the transform group attached to the element may be
 			// frozen and so not editable.
-			TransformGroup transformGroup = ((obj != null) ? obj.CloneCurrentValue() : null);
+			TransformGroup transformGroup = (anim_loading.RenderTransform as TransformGroup)?.CloneCurrentValue();
 			if (transformGroup != null && transformGroup.Children[0] is RotateTransform rotateTransform)
 			{
 				anim_loading.RenderTransformOrigin = new Point(0.5, 0.5);
