@@ -28,23 +28,23 @@ namespace GarvoNia
             if (val < max)
             {
                 PathGeometry myPath = new PathGeometry();
-                bool largeArg = false;
+                bool largeArc = false;
                 // With min 0, max 100 and val 25, the angle is 90, so the arc ends at 3 o'clock.
                 // When min equals max, the division is undefined.
-                double ActualAngel = (val - min) / (max - min) * 360;
+                double ActualAngle = (val - min) / (max - min) * 360;
                 // Above 180 degrees the arc must take the long way round, or the short complement
                 // would be drawn instead.
-                if (ActualAngel > 180d)
+                if (ActualAngle > 180d)
                 {
-                    largeArg = true;
+                    largeArc = true;
                 }
                 double r1 = r;
                 double r2 = r - w;
                 Point CenterPoint = new Point(r, r);
-                Point ActP1 = GetPointByAngel(CenterPoint, r1, 0);
-                Point ActP2 = GetPointByAngel(CenterPoint, r1, ActualAngel);
-                Point ActP3 = GetPointByAngel(CenterPoint, r2, 0);
-                Point ActP4 = GetPointByAngel(CenterPoint, r2, ActualAngel);
+                Point ActP1 = GetPointByAngle(CenterPoint, r1, 0);
+                Point ActP2 = GetPointByAngle(CenterPoint, r1, ActualAngle);
+                Point ActP3 = GetPointByAngle(CenterPoint, r2, 0);
+                Point ActP4 = GetPointByAngle(CenterPoint, r2, ActualAngle);
                 PathFigure aFigure = new PathFigure
                 {
                     StartPoint = ActP1
@@ -54,7 +54,7 @@ namespace GarvoNia
                 aFigure.Segments.Add(new ArcSegment
                 {
                     Point = ActP2,
-                    IsLargeArc = largeArg,
+                    IsLargeArc = largeArc,
                     Size = new Size(r1, r1),
                     SweepDirection = SweepDirection.Clockwise
 
@@ -70,7 +70,7 @@ namespace GarvoNia
                 aFigure.Segments.Add(new ArcSegment
                 {
                     Point = ActP3,
-                    IsLargeArc = largeArg,
+                    IsLargeArc = largeArc,
                     Size = new Size(r2, r2),
                     SweepDirection = SweepDirection.Counterclockwise
 
@@ -109,12 +109,12 @@ namespace GarvoNia
         /// Angles start at 12 o'clock and grow clockwise. Sin gives X, and Y is subtracted because
         /// the screen Y axis points down.
         /// </summary>
-        private Point GetPointByAngel(Point CenterPoint, double r, double angel)
+        private Point GetPointByAngle(Point CenterPoint, double r, double angle)
         {
             return new Point
             {
-                X = CenterPoint.X + Math.Sin(angel * Math.PI / 180) * r,
-                Y = CenterPoint.Y - Math.Cos(angel * Math.PI / 180) * r
+                X = CenterPoint.X + Math.Sin(angle * Math.PI / 180) * r,
+                Y = CenterPoint.Y - Math.Cos(angle * Math.PI / 180) * r
             };
         }
 

@@ -50,14 +50,14 @@ namespace GarvoNia
         {
             LogWriter.LogWrite("init~");
             //当前是否检查到aero已被关闭，作出提示
-            bool aeroEnable = Interfaces.WallpaperRenderInterface.Instance().GetIsAeroEnalbed();
+            bool aeroEnable = Interfaces.WallpaperRenderInterface.Instance().GetIsAeroEnabled();
             LogWriter.LogWrite(string.Format("aero checked {0}", aeroEnable ? "yes" : "no"));
             // Without desktop composition the wallpaper cannot render, so the user is sent to the
             // personalization panel and the app shuts down instead of running half-working.
             if (aeroEnable == false)
             {
                 ComMessageBox.Instance().Show("提醒", "梦幻动态桌面需要打开桌面Aero效果才可使用,请您启用 Window Aero主题,并重新启动梦幻动态桌面");
-                Interfaces.WallpaperRenderInterface.Instance().ExcuteWinExec("c:\\windows\\system32\\control.exe /name Microsoft.Personalization", 1);
+                Interfaces.WallpaperRenderInterface.Instance().ExecuteWinExec("c:\\windows\\system32\\control.exe /name Microsoft.Personalization", 1);
                 Application.Current.Shutdown();
                 // Shutdown only queues the exit; returning false stops the rest of Init and the
                 // constructor's ShowMainWindow, RequestNetData and AskConfig from running.
@@ -180,7 +180,7 @@ namespace GarvoNia
 
 
 
-        private void Eixt_Click(object sender, RoutedEventArgs e)
+        private void Exit_Click(object sender, RoutedEventArgs e)
         {
             RenderMgr.Instance().StopRender();
             LogWriter.LogWrite("app closing, save config,log exit time");
@@ -213,7 +213,7 @@ namespace GarvoNia
             }
         }
 
-        private void on_click_muRecomment(object sender, RoutedEventArgs e)
+        private void on_click_muRecommend(object sender, RoutedEventArgs e)
         {
             this.Show();
             this.Activate();

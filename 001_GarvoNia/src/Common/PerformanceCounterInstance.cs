@@ -91,7 +91,7 @@ namespace GarvoNia.Common
             }
         }
 
-        public void ReSetOptimizaNotify()
+        public void ResetOptimizeNotify()
         {
             m_notified = false;
         }

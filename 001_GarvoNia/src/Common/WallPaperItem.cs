@@ -251,10 +251,10 @@ namespace GarvoNia.Common
                 RemoveFile();
             }
 
-            List<KeyValuePair<string, string>> toDownlaodList = new List< KeyValuePair<string, string>>();
+            List<KeyValuePair<string, string>> toDownloadList = new List< KeyValuePair<string, string>>();
             if (force || !File.Exists(icon_cache))
             {
-                toDownlaodList.Add(new KeyValuePair<string, string>(icon_url, icon_cache));
+                toDownloadList.Add(new KeyValuePair<string, string>(icon_url, icon_cache));
             }
             else
             {
@@ -264,7 +264,7 @@ namespace GarvoNia.Common
 
             if (force || !File.Exists(preview_cache))
             {
-                toDownlaodList.Add(new KeyValuePair<string, string>(preview_url, preview_cache));
+                toDownloadList.Add(new KeyValuePair<string, string>(preview_url, preview_cache));
             }
             else
             {
@@ -274,7 +274,7 @@ namespace GarvoNia.Common
 
             if (force || !File.Exists(video_cache))
             {
-                toDownlaodList.Add(new KeyValuePair<string, string>(video_url, video_cache));
+                toDownloadList.Add(new KeyValuePair<string, string>(video_url, video_cache));
             }
             else
             {
@@ -293,7 +293,7 @@ namespace GarvoNia.Common
 
             // One content-length request per queued file. The total is compared with free space
             // before any download starts, so nothing is partly fetched when space runs short.
-            foreach (var item in toDownlaodList)
+            foreach (var item in toDownloadList)
             {
                 downloadSize += GetSize(item.Key);
             }
@@ -306,7 +306,7 @@ namespace GarvoNia.Common
             }
             else
             {
-                foreach (var item in toDownlaodList)
+                foreach (var item in toDownloadList)
                 {
                     DownloadFile(item.Key, item.Value, dls);
                 }

@@ -36,7 +36,7 @@ namespace GarvoNia.Common
         {
         }
 
-        public static void LogCurentRes(string resName)
+        public static void LogCurrentRes(string resName)
         {
         }
 

@@ -82,7 +82,7 @@ namespace GarvoNia.Components
 
                 System.Windows.Media.ImageBrush brush = new System.Windows.Media.ImageBrush();
                 brush.ImageSource = bitmapImage;
-                this.paper_iamge.Background = brush;
+                this.paper_image.Background = brush;
             }
 
             m_wallPaperResUrl = string.Empty;
@@ -196,9 +196,9 @@ namespace GarvoNia.Components
                  return;
              }
 
-             int downDance = (int)((num / totalNum) * 100.0);
-             dwn_progress.Value = downDance;
-             dwn_progress_label.Content = downDance.ToString();
+             int percent = (int)((num / totalNum) * 100.0);
+             dwn_progress.Value = percent;
+             dwn_progress_label.Content = percent.ToString();
         }
 
         public void DownLoadWallPaperComplete(string msg)
@@ -240,12 +240,12 @@ namespace GarvoNia.Components
             }
         }
 
-        private void Main_gird_MouseLeave(object sender, System.Windows.Input.MouseEventArgs e)
+        private void Main_grid_MouseLeave(object sender, System.Windows.Input.MouseEventArgs e)
         {
              suspend_content.Visibility = System.Windows.Visibility.Hidden;
         }
 
-        private void Main_gird_MouseEnter(object sender, System.Windows.Input.MouseEventArgs e)
+        private void Main_grid_MouseEnter(object sender, System.Windows.Input.MouseEventArgs e)
         {
              suspend_content.Visibility = System.Windows.Visibility.Visible;
         }
@@ -301,7 +301,7 @@ namespace GarvoNia.Components
                 //设置好了之后本地保存 下次默认优先应用上一次设置的壁纸资源
                 Config.Instance().SetWallPaperRes(m_wallPaperResUrl);
 
-                WallPaperLog.LogCurentRes(myProperty.wp_name);
+                WallPaperLog.LogCurrentRes(myProperty.wp_name);
             }
             else
             {

@@ -71,7 +71,7 @@ namespace GarvoNia.Components
                 BitmapImage bitmapIcon = new BitmapImage(new Uri(iconPath));
                 ImageBrush brush = new ImageBrush();
                 brush.ImageSource = bitmapIcon;
-                paper_iamge.Background = brush;
+                paper_image.Background = brush;
             }
 
             m_wallPaperResUrl = string.Empty;
@@ -229,12 +229,12 @@ namespace GarvoNia.Components
             }
         }
 
-        private void Main_gird_MouseLeave(object sender, MouseEventArgs e)
+        private void Main_grid_MouseLeave(object sender, MouseEventArgs e)
         {
             suspend_content.Visibility = Visibility.Hidden;
         }
 
-        private void Main_gird_MouseEnter(object sender, MouseEventArgs e)
+        private void Main_grid_MouseEnter(object sender, MouseEventArgs e)
         {
             suspend_content.Visibility = Visibility.Visible;
         }
@@ -280,7 +280,7 @@ namespace GarvoNia.Components
                     SetItemCallBack(this);
                 }
                 Config.Instance().SetWallPaperRes(m_wallPaperResUrl);
-                WallPaperLog.LogCurentRes(myProperty.wp_name);
+                WallPaperLog.LogCurrentRes(myProperty.wp_name);
             }
             else
             {

@@ -45,13 +45,13 @@ namespace GarvoNia.Dialogs
         public UpdateInfoDialog()
         {
             InitializeComponent();
-            LoadTestlog();
+            LoadUpdateInfo();
         }
 
         /// <summary>
         /// 从服务器获取更新信息
         /// </summary>
-        private void LoadTestlog()
+        private void LoadUpdateInfo()
         {
             String updateInfoContent = string.Empty;
             try

@@ -71,14 +71,14 @@ namespace GarvoNia.Dialogs
 				btn_no.Content = "否";
 				btn_yes.Visibility = Visibility.Visible;
 				btn_no.Visibility = Visibility.Visible;
-				gb_recomment.Visibility = Visibility.Visible;
+				gb_recommend.Visibility = Visibility.Visible;
 				_callback = cb;
 				ShowDialog();
 			}
 			else if (title == "开机自启动")
 			{
 				gb_collect.Visibility = Visibility.Collapsed;
-				gb_recomment.Visibility = Visibility.Collapsed;
+				gb_recommend.Visibility = Visibility.Collapsed;
 				btn_ok.Visibility = Visibility.Collapsed;
 				// In this layout "yes" means decline, so the callback gets true for "暂时不用" and
 				// false for "为我开启".
@@ -109,14 +109,14 @@ namespace GarvoNia.Dialogs
 				btn_ok.Visibility = Visibility.Visible;
 				btn_yes.Visibility = Visibility.Collapsed;
 				btn_no.Visibility = Visibility.Collapsed;
-				gb_recomment.Visibility = Visibility.Collapsed;
+				gb_recommend.Visibility = Visibility.Collapsed;
 				_okCallback = cb;
 				ShowDialog();
 			}
 			else if (title != "取消自动轮换")
 			{
 				gb_collect.Visibility = Visibility.Collapsed;
-				gb_recomment.Visibility = Visibility.Collapsed;
+				gb_recommend.Visibility = Visibility.Collapsed;
 				btn_yes.Visibility = Visibility.Collapsed;
 				btn_no.Visibility = Visibility.Collapsed;
 				btn_ok.Visibility = Visibility.Visible;

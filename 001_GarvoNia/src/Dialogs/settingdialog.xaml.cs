@@ -174,7 +174,7 @@ namespace GarvoNia.Dialogs
 				PerformanceCounterInstance.Instance().SetOptimizeOption(optimizeState: true);
 				// Turning optimization on re-enables the corner notice that "不再提醒" turned off.
 				Config.Instance().SetBoolValue("optimize_notify", value: true);
-				PerformanceCounterInstance.Instance().ReSetOptimizaNotify();
+				PerformanceCounterInstance.Instance().ResetOptimizeNotify();
 				Config.Instance().SetBoolValue("optimize", value: true);
 				LogWriter.LogWrite("Optimize_check_Checked finished~");
 			}

@@ -10,7 +10,7 @@ namespace GarvoNia.Interfaces
     /// </summary>
     class WallpaperRenderInterface
     {
-        #region export funtion
+        #region export function
         [DllImport("mhRenderCore.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl, EntryPoint = "wallpaper_create")]
         public static extern IntPtr wallpaper_create();
 
@@ -18,7 +18,7 @@ namespace GarvoNia.Interfaces
         public static extern void wallpaper_destroy(IntPtr instance);
 
         [DllImport("mhRenderCore.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl, EntryPoint = "wallpaper_set_resource")]
-        public static extern int wallpaper_set_resource(IntPtr instance, [MarshalAs(UnmanagedType.LPArray)] byte[] hello);
+        public static extern int wallpaper_set_resource(IntPtr instance, [MarshalAs(UnmanagedType.LPArray)] byte[] path);
 
         [DllImport("mhRenderCore.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl, EntryPoint = "wallpaper_set_paused")]
         public static extern int wallpaper_set_paused(IntPtr instance, bool value);
@@ -98,7 +98,7 @@ namespace GarvoNia.Interfaces
             return native_instance_ != IntPtr.Zero;
         }
 
-        public bool GetIsAeroEnalbed()
+        public bool GetIsAeroEnabled()
         {
             // If the DWM call fails the out value stays false, so composition is reported as off.
             bool aeroEnabled = false;
@@ -106,7 +106,7 @@ namespace GarvoNia.Interfaces
             return aeroEnabled;
         }
 
-        public int ExcuteWinExec(string command, int opertype)
+        public int ExecuteWinExec(string command, int opertype)
         {
             return WinExec(command, opertype);
         }
