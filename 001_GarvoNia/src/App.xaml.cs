@@ -32,7 +32,7 @@ namespace GarvoNia
         
         void App_startup(object sender, StartupEventArgs e)
         {
-            Common.LogWriter.LogWrite("start up");
+            LogWriter.LogWrite("start up");
 
             // Any command-line argument at all switches the published flag off, not only specific
             // ones.
@@ -47,7 +47,7 @@ namespace GarvoNia
             mutex = new Mutex(true, @"singlton_garvonia", out flag);
             if (!flag)
             {
-                Common.LogWriter.LogWrite("all ready start an instance~");
+                LogWriter.LogWrite("all ready start an instance~");
                 Current.Shutdown();
                 Environment.Exit(0);         //实现单例运行。 防止重复启动应用程序
                 return;
@@ -55,12 +55,12 @@ namespace GarvoNia
             if (e.Args.Contains("open"))
             {
                 MHCommon.setNeedOpen(true);
-                Common.LogWriter.LogWrite("setNeedOpen(true)");
+                LogWriter.LogWrite("setNeedOpen(true)");
             }
             else
             {
                 MHCommon.setNeedOpen(false);
-                Common.LogWriter.LogWrite("setNeedOpen(false)");
+                LogWriter.LogWrite("setNeedOpen(false)");
             }
 
             WindowsIdentity wi = WindowsIdentity.GetCurrent();
@@ -73,10 +73,10 @@ namespace GarvoNia
             {
                 // 再次启动标记 1，表示已重启过当前进程
                 // 在最新启动的进程中，修改成 0
-                if (Common.Config.Instance().ReadIniString("wallpaper", "administrator", "0", "wp.ini") == "0")
+                if (Config.Instance().ReadIniString("wallpaper", "administrator", "0", "wp.ini") == "0")
                 {
                     LogWriter.LogWrite(string.Format("current shut down~ {0}", Process.GetCurrentProcess().Id));
-                    Common.Config.Instance().WriteIniString("wallpaper", "administrator", "1", "wp.ini");
+                    Config.Instance().WriteIniString("wallpaper", "administrator", "1", "wp.ini");
                     // The mutex must be released before the elevated copy starts, or that copy
                     // would find the name taken and exit as a duplicate.
                     mutex.ReleaseMutex();
@@ -96,7 +96,7 @@ namespace GarvoNia
                         {
                             args += " " + item;
                         }
-                        Common.LogWriter.LogWrite("args: " + args);
+                        LogWriter.LogWrite("args: " + args);
                         proc.Arguments = args;
                     }
 
@@ -119,7 +119,7 @@ namespace GarvoNia
                 {
 
                     // 如果再次重启，标记还是1，说明我们已经重启过了，将标记修改为 0 。
-                    Common.Config.Instance().WriteIniString("wallpaper", "administrator", "0", "wp.ini");
+                    Config.Instance().WriteIniString("wallpaper", "administrator", "0", "wp.ini");
                     LogWriter.LogWrite(string.Format("still run not as administrator~ {0}", Process.GetCurrentProcess().Id));
 
                     try
@@ -154,7 +154,7 @@ namespace GarvoNia
                     {
                     }
 
-                    Common.Config.Instance().SetBoolValue("startup", false);
+                    Config.Instance().SetBoolValue("startup", false);
                     // The app closes only after the user dismisses the dialog.
                     ComMessageBox.Instance().Show("提醒", "暂不支持梦幻动态桌面，请检查系统配置。", () => {
                         Current.Shutdown();
@@ -164,7 +164,7 @@ namespace GarvoNia
             }
             else
             {
-                Common.Config.Instance().WriteIniString("wallpaper", "administrator", "0", "wp.ini");
+                Config.Instance().WriteIniString("wallpaper", "administrator", "0", "wp.ini");
             }
 
             LogWriter.LogWrite(string.Format("run as administrator~ {0}", Process.GetCurrentProcess().Id));
@@ -176,9 +176,9 @@ namespace GarvoNia
         /// </summary>
         void App_Shutdown(object sender, ExitEventArgs e)
         {
-            Common.Config.Instance().ConfigClose();
-			Common.CollectMgr.Instance().SaveCollect(false);
-            Common.MHCommon.force_close_rendercore();
+            Config.Instance().ConfigClose();
+            CollectMgr.Instance().SaveCollect(false);
+            MHCommon.force_close_rendercore();
         }
 
     }

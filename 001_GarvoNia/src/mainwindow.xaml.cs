@@ -74,7 +74,6 @@ namespace GarvoNia
             }
             InitFileSystemWatcher();
             LogWriter.LogWrite(string.Format("default is published! you set {0}", MHCommon.GetIsPublished() ? "Published" : "Inner"));
-            bool isHistroy = File.Exists(MHCommon.WallPaperTempPath + "history.cache");
             WallPaperLog.LogStartTime();
             LogWriter.LogWrite("finished RequestData, ready to init PerformanceCounter ");
             PerformanceCounterInstance.Instance().Init();
@@ -204,12 +203,12 @@ namespace GarvoNia
             if (e.Reason == SessionSwitchReason.SessionLock)
             {
                 LogWriter.LogWrite("SessionLock");
-                GarvoNia.Interfaces.WallpaperRenderInterface.Instance().SetPause(true);
+                Interfaces.WallpaperRenderInterface.Instance().SetPause(true);
             }
             else if (e.Reason == SessionSwitchReason.SessionUnlock)
             {
                 LogWriter.LogWrite("SessionUnlock");
-                GarvoNia.Interfaces.WallpaperRenderInterface.Instance().SetPause(false);
+                Interfaces.WallpaperRenderInterface.Instance().SetPause(false);
             }
         }
 
@@ -247,14 +246,14 @@ namespace GarvoNia
 
         private void on_click_muNext(object sender, RoutedEventArgs e)
         {
-            string currentID = GarvoNia.Common.RenderMgr.Instance().getRender();
+            string currentID = RenderMgr.Instance().getRender();
             if (string.IsNullOrEmpty(currentID))
                 return;
             if (CollectMgr.Instance().IsCollected(currentID))
             {
                 // Union keeps the first occurrence of each item, so saved items come first, then
                 // recommended items not already saved, using the item type's own equality.
-                List<WallPaperItem> list = CollectMgr.Instance().GetAllItem().Union(GarvoNia.Common.RecommendMgr.Instance().GetAllItem()).ToList();
+                List<WallPaperItem> list = CollectMgr.Instance().GetAllItem().Union(RecommendMgr.Instance().GetAllItem()).ToList();
                 // If the current id is not found the index stays 0 and the step is taken from the
                 // first item.
                 int current_index = 0;
@@ -271,23 +270,23 @@ namespace GarvoNia
             }
             else
             {
-                var next_item = GarvoNia.Common.RecommendMgr.Instance().GetNext(currentID);
+                var next_item = RecommendMgr.Instance().GetNext(currentID);
                 // At the end of the recommended list GetNext returns null here, so stepping wraps
                 // to the first item.
                 if (next_item == null)
-                    next_item = GarvoNia.Common.RecommendMgr.Instance().GetFirst();
+                    next_item = RecommendMgr.Instance().GetFirst();
                 RenderMgr.Instance().Render(next_item, false);
             }
         }
 
         private void on_click_muPrv(object sender, RoutedEventArgs e)
         {
-            string currentID = GarvoNia.Common.RenderMgr.Instance().getRender();
+            string currentID = RenderMgr.Instance().getRender();
             if (string.IsNullOrEmpty(currentID))
                 return;
             if (CollectMgr.Instance().IsCollected(currentID))
             {
-                List<WallPaperItem> list = CollectMgr.Instance().GetAllItem().Union(GarvoNia.Common.RecommendMgr.Instance().GetAllItem()).ToList();
+                List<WallPaperItem> list = CollectMgr.Instance().GetAllItem().Union(RecommendMgr.Instance().GetAllItem()).ToList();
                 int current_index = 0;
                 for (int i = 0; i < list.Count; ++i)
                 {
@@ -303,9 +302,9 @@ namespace GarvoNia
             }
             else
             {
-                var prv_item = GarvoNia.Common.RecommendMgr.Instance().GetPrv(currentID);
+                var prv_item = RecommendMgr.Instance().GetPrv(currentID);
                 if (prv_item == null)
-                    prv_item = GarvoNia.Common.RecommendMgr.Instance().GetLast();
+                    prv_item = RecommendMgr.Instance().GetLast();
                 RenderMgr.Instance().Render(prv_item, false);
             }
         }
@@ -337,8 +336,8 @@ namespace GarvoNia
 
         private void Setting_btn_Click(object sender, RoutedEventArgs e)
         {
-            GarvoNia.Dialogs.SettingDialog.Instance().ShowDialog();
-            GarvoNia.Dialogs.SettingDialog.Instance().Activate();
+            SettingDialog.Instance().ShowDialog();
+            SettingDialog.Instance().Activate();
         }
 
         private void Tx3NotifyIcon_TrayMouseDoubleClick(object sender, RoutedEventArgs e)
@@ -406,19 +405,19 @@ namespace GarvoNia
         {
             // Request body ends up as {"tags":"[]","version":"<ResourceVersion>"}; tags is sent as
             // a string, not a JSON array.
-            string jsonStrPara = string.Format("\"tags\":\"[]\",", "");
+            string jsonStrPara = "\"tags\":\"[]\",";
             jsonStrPara += string.Format("\"version\":\"{0}\"", MHCommon.ResourceVersion);
             jsonStrPara = "{" + jsonStrPara + "}";
 
             LogWriter.LogWrite(String.Format("RequestNetData\n adress:{0} args:{1}", MHCommon.GetResourceUrl(), jsonStrPara));
             string result = String.Empty;
-            GarvoNia.Common.WallPaperInfos getInfos = null;
-            GarvoNia.Common.WallPaperInfos cacheInfos = null;
+            WallPaperInfos getInfos = null;
+            WallPaperInfos cacheInfos = null;
             string cache_file_name = MHCommon.WallPaperTempPath + "myhistory.cache";
             try
             {
                 result = HttpPostHelper.Post(MHCommon.GetResourceUrl(), jsonStrPara);
-                getInfos = JsonConvert.DeserializeObject<GarvoNia.Common.WallPaperInfos>(result);
+                getInfos = JsonConvert.DeserializeObject<WallPaperInfos>(result);
             }
             catch (Exception ex)
             {
@@ -434,7 +433,7 @@ namespace GarvoNia
                 try
                 {
                     result = File.ReadAllText(cache_file_name);
-                    getInfos = JsonConvert.DeserializeObject<GarvoNia.Common.WallPaperInfos>(result);
+                    getInfos = JsonConvert.DeserializeObject<WallPaperInfos>(result);
                 }
                 catch (Exception ex)
                 {
@@ -451,7 +450,7 @@ namespace GarvoNia
                 {
                     // The previous cache is read only to pass to NewInit alongside the fresh list;
                     // failure to read it leaves cacheInfos null.
-                    cacheInfos = JsonConvert.DeserializeObject<GarvoNia.Common.WallPaperInfos>(File.ReadAllText(cache_file_name));
+                    cacheInfos = JsonConvert.DeserializeObject<WallPaperInfos>(File.ReadAllText(cache_file_name));
                 }
                 catch (Exception ex)
                 {
@@ -463,18 +462,18 @@ namespace GarvoNia
                     File.WriteAllText(cache_file_name, result);
                 }, true);
             }
-            GarvoNia.Common.RecommendMgr.Instance().NewInit(getInfos, cacheInfos);
+            RecommendMgr.Instance().NewInit(getInfos, cacheInfos);
 
-            // Refreshes every hour (3,600,000 ms); the -1 count appears to mean repeat without
-            // limit. A failed refresh keeps the current list.
+            // Refreshes every hour (3,600,000 ms); the -1 count repeats without end. A failed
+            // refresh keeps the current list.
             TimerMgr.Instance().regist_timer(() =>
             {
                 string _result = String.Empty;
-                GarvoNia.Common.WallPaperInfos _getInfos = null;
+                WallPaperInfos _getInfos = null;
                 try
                 {
                     _result = HttpPostHelper.Post(MHCommon.GetResourceUrl(), jsonStrPara);
-                    _getInfos = JsonConvert.DeserializeObject<GarvoNia.Common.WallPaperInfos>(_result);
+                    _getInfos = JsonConvert.DeserializeObject<WallPaperInfos>(_result);
                 }
                 catch (Exception ex)
                 {
@@ -487,9 +486,8 @@ namespace GarvoNia
                     result = _result;
                     RecommendMgr.Instance().NewInit(_getInfos, getInfos);
                     getInfos = _getInfos;
-                    _getInfos = null;
                 }
-            }, 3600000.0d * 1, -1);
+            }, 3600000.0, -1);
             tab_recommend.Init_Preview_Info();
             tab_collect.InitCollectInfo();
 

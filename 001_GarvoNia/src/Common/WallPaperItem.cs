@@ -233,8 +233,7 @@ namespace GarvoNia.Common
             {
                 Directory.CreateDirectory(MHCommon.WallPaperTempPath + id + "\\");
             }
-            // Only complete++ belongs to the else. finish++ and the final check run on failures
-            // too, so finish counts every finished download.
+            // finish counts every finished download, failed or not.
             HttpHelper.delDownCompleted dls = delegate (string msg) { 
                 if(msg.Contains("Download fail"))
                 { 
@@ -242,7 +241,9 @@ namespace GarvoNia.Common
                     complete-=3;
                 }
                 else
-                    complete++; finish++; if(finish == 3 && cb != null) cb(complete); 
+                    complete++;
+                finish++;
+                if(finish == 3 && cb != null) cb(complete);
             };
             if(force)
             {
@@ -318,7 +319,6 @@ namespace GarvoNia.Common
         /// </summary>
         public void RemoveFile()
         {
-            string fileFolder = MHCommon.WallPaperTempPath + id + "\\";
             try
             {
                 if (File.Exists(video_cache))
@@ -353,7 +353,6 @@ namespace GarvoNia.Common
         /// </summary>
         public bool ExistFile()
         {
-            string fileFolder = MHCommon.WallPaperTempPath + id + "\\";
             try
             {
                 if (!File.Exists(video_cache))

@@ -47,7 +47,6 @@ namespace GarvoNia.Common
         public static void SuggestionCommit(string text)
         {
             string prefix = "Suggestion";
-            string logInfo = (DateTime.Now - lastTime).ToString();
             string postData = string.Format("\"WallPaper_User_id\":\"{0}\",", MHCommon.GetMacAddress());
             postData += string.Format("\"{0}\":{1}", prefix, JsonConvert.ToString(text));
             // e.g. text "hi" yields {"WallPaper_User_id":"<mac>","Suggestion":"hi"}; quotes,

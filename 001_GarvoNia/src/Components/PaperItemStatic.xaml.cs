@@ -18,10 +18,6 @@ namespace GarvoNia.Components
         private string m_absPathLocal = string.Empty;
         private string m_wallPaperResUrl = string.Empty;
         private string m_absIcnPathLocal = string.Empty;
-        /// <summary>
-        /// The numeric order of these values matters, because some checks compare them after
-        /// casting to int.
-        /// </summary>
         enum BUTTON_TEXT_INDEX
         {
             DownLoadRes,
@@ -138,8 +134,7 @@ namespace GarvoNia.Components
         {
             // A second click while a download has been started but has not finished is ignored.
             // The flag is cleared only in the completion handler.
-            var currStateInt = (int)current_state;
-            if ((int)BUTTON_TEXT_INDEX.DownLoadRes == currStateInt)
+            if (BUTTON_TEXT_INDEX.DownLoadRes == current_state)
             {
                 if (m_downLoadClickedOnce)
                 {
@@ -246,7 +241,7 @@ namespace GarvoNia.Components
         /// </summary>
         private void SetWallPaperResource()
         {
-            string ext = System.IO.Path.GetExtension(m_absPathLocal);
+            string ext = Path.GetExtension(m_absPathLocal);
             string wp_path = m_absPathLocal;
             if (ext.Equals(".zip", StringComparison.OrdinalIgnoreCase))
             {
@@ -300,7 +295,7 @@ namespace GarvoNia.Components
         {
             // Exactly one of Download, Set, or Current-desktop is visible for each state.
             // DownLoading hides all three.
-            dwn_btn.Visibility = (int)BUTTON_TEXT_INDEX.DownLoadRes == (int)state
+            dwn_btn.Visibility = BUTTON_TEXT_INDEX.DownLoadRes == state
                 ? Visibility.Visible : Visibility.Hidden;
             set_btn.Visibility = BUTTON_TEXT_INDEX.SetAsDesktop == state ?
                 Visibility.Visible : Visibility.Hidden;

@@ -160,9 +160,7 @@ namespace GarvoNia.Components
             {
                 if (null != localpath && localpath != "" && Equals(mInsts[index].icon.Tag, wp.id))
                 {
-                    ImageBrush brush = new ImageBrush();
                     BitmapImage bitmapIcon = new BitmapImage(new Uri(localpath));
-                    brush.ImageSource = bitmapIcon;
                     mInsts[index].icon.Source = bitmapIcon;
                 }
             };

@@ -252,7 +252,6 @@ namespace GarvoNia.Components
             }
             int last_day = Config.Instance().GetIntValue("last_day");
             DateTime now = DateTime.Now;
-            now = now.ToLocalTime();
             // yyyyMMdd gives an eight-digit number, so comparing with last_day detects a
             // calendar-day change by equality. last_day is saved before the auto-turn check, which
             // still uses the local day and last_day values.
@@ -332,9 +331,7 @@ namespace GarvoNia.Components
                 {
                     if (localpath != null)
                     {
-                        ImageBrush backup = new ImageBrush();
                         BitmapImage bi = new BitmapImage(new Uri(localpath));
-                        backup.ImageSource = bi;
                         // Walks the PreviewButton template: Border, then Grid, then child 1, which
                         // is the Image after the Rectangle. Changing the template order breaks
                         // this lookup.

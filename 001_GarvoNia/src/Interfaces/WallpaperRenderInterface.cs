@@ -86,7 +86,7 @@ namespace GarvoNia.Interfaces
                 {
 
                     MHCommon.force_close_rendercore();
-                    GarvoNia.Common.TimerMgr.Instance().regist_timer(() =>
+                    TimerMgr.Instance().regist_timer(() =>
                     {
                         Start();
                     }, 5000.0, 1);
