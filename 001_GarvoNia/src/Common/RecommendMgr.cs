@@ -21,7 +21,7 @@ namespace GarvoNia.Common
         /// <summary>
         /// The recommendations that the tab shows and downloads first.
         /// </summary>
-        private const int SHOW_COUNT = 6;
+        public const int SHOW_COUNT = 6;
 
         private List<WallPaperItem> m_items = new List<WallPaperItem>();
         private List<WallPaperItem> m_olds = new List<WallPaperItem>();

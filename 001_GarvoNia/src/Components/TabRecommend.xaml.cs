@@ -183,7 +183,7 @@ namespace GarvoNia.Components
             target = -1;
             this.mWallpapers.Clear();
             this.mWallpapers = RecommendMgr.Instance().GetAllItem();
-            for (int i = 0; i < this.mWallpapers.Count && i < 6; ++i)
+            for (int i = 0; i < this.mWallpapers.Count && i < RecommendMgr.SHOW_COUNT; ++i)
             {
                 // A per-iteration copy, so each download callback keeps its own slot index and not
                 // the final loop value.
@@ -228,7 +228,7 @@ namespace GarvoNia.Components
 
             
             // If several items share the recent id, the last match wins.
-            for (int i = 0; i < this.mWallpapers.Count && i < 6; ++i)
+            for (int i = 0; i < this.mWallpapers.Count && i < RecommendMgr.SHOW_COUNT; ++i)
             {
 
                 if (this.mWallpapers[i].id == recent)
@@ -271,7 +271,7 @@ namespace GarvoNia.Components
                 if (newid != "")
                 {
                     
-                    for (int i = 0; i < this.mWallpapers.Count && i < 6; ++i)
+                    for (int i = 0; i < this.mWallpapers.Count && i < RecommendMgr.SHOW_COUNT; ++i)
                     {
                         if (this.mWallpapers[i].id == newid)
                         {
@@ -283,7 +283,7 @@ namespace GarvoNia.Components
                 {
                     // Steps one slot forward within the shown slots, wrapping around. With no
                     // recent match, target -1 becomes 0.
-                    target = (target + 1) % System.Math.Min(6, this.mWallpapers.Count);
+                    target = (target + 1) % System.Math.Min(RecommendMgr.SHOW_COUNT, this.mWallpapers.Count);
                 }
             }
 
@@ -324,7 +324,7 @@ namespace GarvoNia.Components
         {
             // Only completed slots get icons. Slots still downloading get theirs when their
             // download callback calls this again after init_preview is set.
-            for(int i = 0; i < this.mWallpapers.Count && i < 6; ++i)
+            for(int i = 0; i < this.mWallpapers.Count && i < RecommendMgr.SHOW_COUNT; ++i)
             {
                 int curIndex = i;
                 WallPaperItem.GotCallback cb = (string localpath) =>
@@ -524,7 +524,7 @@ namespace GarvoNia.Components
         public void render_preview(int index)
         {
             // Only the six shown slots that actually hold a wallpaper can be rendered.
-            if (index < 0 || index > 5 || index >= this.mWallpapers.Count)
+            if (index < 0 || index >= RecommendMgr.SHOW_COUNT || index >= this.mWallpapers.Count)
             {
                 return;
             }
@@ -537,7 +537,7 @@ namespace GarvoNia.Components
         {
             string curRender = RenderMgr.Instance().getRender();
             int target = -1;
-            for (int i = 0; i < this.mWallpapers.Count && i < 6; ++i)
+            for (int i = 0; i < this.mWallpapers.Count && i < RecommendMgr.SHOW_COUNT; ++i)
             {
                 
                 if (this.mWallpapers[i].id == curRender)
@@ -550,7 +550,7 @@ namespace GarvoNia.Components
             {
                 return;
             }
-            target = (target + 1) % System.Math.Min(6, this.mWallpapers.Count);
+            target = (target + 1) % System.Math.Min(RecommendMgr.SHOW_COUNT, this.mWallpapers.Count);
             render_preview(target);
 
         }
