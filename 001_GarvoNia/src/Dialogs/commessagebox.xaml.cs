@@ -46,11 +46,11 @@ namespace GarvoNia.Dialogs
 		{
 			if (Application.Current.MainWindow.IsVisible)
 			{
-				base.Owner = Application.Current.MainWindow;
+				Owner = Application.Current.MainWindow;
 			}
 			else
 			{
-				base.WindowStartupLocation = WindowStartupLocation.CenterScreen;
+				WindowStartupLocation = WindowStartupLocation.CenterScreen;
 			}
 			return base.ShowDialog();
 		}

@@ -68,15 +68,15 @@ namespace GarvoNia.Dialogs
 
 		private void initedLoadStory()
 		{
-			base.Owner = null;
+			Owner = null;
 			// Positions are computed once in the constructor, so a later change to the work area
 			// is not followed.
-			base.Left = SystemParameters.WorkArea.Right - base.Width;
-			base.Top = SystemParameters.WorkArea.Bottom;
+			Left = SystemParameters.WorkArea.Right - Width;
+			Top = SystemParameters.WorkArea.Bottom;
 			load.From = SystemParameters.WorkArea.Bottom;
 			// Slides up from just below the work area to sit flush with its bottom, for example
 			// Bottom 1040 and Height 160 give Top 880.
-			load.To = SystemParameters.WorkArea.Bottom - base.Height;
+			load.To = SystemParameters.WorkArea.Bottom - Height;
 			load.Duration = new Duration(TimeSpan.FromSeconds(1.5));
 			load.FillBehavior = FillBehavior.HoldEnd;
 			load.AutoReverse = false;
@@ -124,8 +124,7 @@ namespace GarvoNia.Dialogs
 		private void TickHandler(object sender, EventArgs e)
 		{
 			m_count--;
-			string content = string.Format("{0}s 自动关闭", m_count);
-			time_tick_label.Content = content;
+			time_tick_label.Content = string.Format("{0}s 自动关闭", m_count);
 			// Reaches 0 after 20 one-second ticks; hideAnimation stops the timer, so the count
 			// never goes negative.
 			if (m_count == 0)
@@ -139,7 +138,7 @@ namespace GarvoNia.Dialogs
 			hideAnimation();
 			// Persisting false here is what stops the notice from being shown again; change_optm
 			// sets it back to true.
-			Config.Instance().SetBoolValue("optimize_notify", value: false);
+			Config.Instance().SetBoolValue("optimize_notify", false);
 		}
 	}
 }

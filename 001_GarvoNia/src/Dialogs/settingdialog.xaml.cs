@@ -74,7 +74,7 @@ namespace GarvoNia.Dialogs
 		{
 			if (Application.Current.MainWindow.IsVisible)
 			{
-				base.Owner = Application.Current.MainWindow;
+				Owner = Application.Current.MainWindow;
 			}
 			// Init runs on every showing, so the checkboxes reflect the current config and
 			// registry each time the dialog opens.
@@ -155,13 +155,13 @@ namespace GarvoNia.Dialogs
 			catch (SecurityException)
 			{
 				ComMessageBox.Instance().Show("提醒", "权限不足,请确认有系统管理员权限!");
-				Config.Instance().SetBoolValue("startup", value: false);
+				Config.Instance().SetBoolValue("startup", false);
 				cb_autoopen.IsChecked = false;
 			}
 			catch
 			{
 				ComMessageBox.Instance().Show("提醒", "开启启动服务注册异常");
-				Config.Instance().SetBoolValue("startup", value: false);
+				Config.Instance().SetBoolValue("startup", false);
 				cb_autoopen.IsChecked = false;
 			}
 		}
@@ -173,16 +173,16 @@ namespace GarvoNia.Dialogs
 				LogWriter.LogWrite("Optimize_check_Checked~");
 				PerformanceCounterInstance.Instance().SetOptimizeOption(optimizeState: true);
 				// Turning optimization on re-enables the corner notice that "不再提醒" turned off.
-				Config.Instance().SetBoolValue("optimize_notify", value: true);
+				Config.Instance().SetBoolValue("optimize_notify", true);
 				PerformanceCounterInstance.Instance().ResetOptimizeNotify();
-				Config.Instance().SetBoolValue("optimize", value: true);
+				Config.Instance().SetBoolValue("optimize", true);
 				LogWriter.LogWrite("Optimize_check_Checked finished~");
 			}
 			else
 			{
 				LogWriter.LogWrite("Optimize_check_Unchecked~");
 				PerformanceCounterInstance.Instance().SetOptimizeOption(optimizeState: false);
-				Config.Instance().SetBoolValue("optimize", value: false);
+				Config.Instance().SetBoolValue("optimize", false);
 				LogWriter.LogWrite("Optimize_check_Unchecked finished~");
 			}
 		}
@@ -222,7 +222,7 @@ namespace GarvoNia.Dialogs
 				{
 					LogWriter.LogWrite("Open Render~");
 					RenderMgr.Instance().StartRender();
-					Config.Instance().SetBoolValue("open_render", value: true);
+					Config.Instance().SetBoolValue("open_render", true);
 				}, 100.0, 1);
 			}
 			else
@@ -234,7 +234,7 @@ namespace GarvoNia.Dialogs
 				}, 500.0, 1);
 				LogWriter.LogWrite("Close Render~");
 				RenderMgr.Instance().StopRender();
-				Config.Instance().SetBoolValue("open_render", value: false);
+				Config.Instance().SetBoolValue("open_render", false);
 			}
 		}
 
