@@ -605,12 +605,12 @@ namespace GarvoNia.Components
 
 
 
-        private void on_click_enter(object sender, RoutedEventArgs e)
+        private void on_mouse_enter(object sender, RoutedEventArgs e)
         {
             this.gb_tips.Visibility = Visibility.Visible;
         }
 
-        private void on_click_leave(object sender, RoutedEventArgs e)
+        private void on_mouse_leave(object sender, RoutedEventArgs e)
         {
             this.gb_tips.Visibility = Visibility.Hidden;
         }
