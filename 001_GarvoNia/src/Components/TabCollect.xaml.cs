@@ -3,7 +3,6 @@ using System.Windows;
 using System.Windows.Controls;
 using GarvoNia.Common;
 using System.Collections.Generic;
-using System.Windows.Media;
 using System.Windows.Media.Imaging;
 
 namespace GarvoNia.Components
