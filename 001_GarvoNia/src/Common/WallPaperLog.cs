@@ -1,4 +1,3 @@
-using System;
 using GarvoNia.Dialogs;
 using Newtonsoft.Json;
 
@@ -13,7 +12,6 @@ namespace GarvoNia.Common
         public WallPaperLog()
         {
         }
-        static DateTime lastTime;
         static bool is_first = true;
         static string last_res = "";
         public static void LogStartTime()
